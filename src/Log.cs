@@ -155,20 +155,8 @@ namespace EvvaVel
 		//--- Get Time ---
 		public static string GetTime() {
 			DateTime dt = DateTime.Now;
-			int year = dt.Year;
-			string Year = year.ToString();
-			int month = dt.Month;
-			string Month = month.ToString();
-			int day = dt.Day;
-			string Day = day.ToString();
-			int hour = dt.Hour;
-			string Hour = hour.ToString();
-			int minute = dt.Minute;
-			string Min = minute.ToString();
-			int second = dt.Second;
-			string Sec = second.ToString();
-			string dttm = string.Format("{0}/{1}/{2} {3}:{4}:{5}", Year, Month.PadLeft(2, '0'), Day.PadLeft(2, '0')
-												 , Hour.PadLeft(2, '0'), Min.PadLeft(2, '0'), Sec.PadLeft(2, '0'));
+			string dttm = string.Format("{0}/{1}/{2} {3}:{4}:{5}", dt.Year, dt.Month.ToString().PadLeft(2, '0'), dt.Day.ToString().PadLeft(2, '0')
+												 , dt.Hour.ToString().PadLeft(2, '0'), dt.Minute.ToString().PadLeft(2, '0'), dt.Second.ToString().PadLeft(2, '0'));
 			return dttm;			
 		}
 	}
